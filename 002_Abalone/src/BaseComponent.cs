@@ -19,11 +19,11 @@ namespace Abalone
         private readonly GH_Exposure exposure = GH_Exposure.hidden;
         private readonly Bitmap icon;
 
-        public BaseComponent(string _componentName, string _nickname, string _description, ComponentCategory _subcategory, GH_Exposure _exposure, Bitmap _icon)
-          : base(_componentName, _nickname, _description, "Abalone", _subcategory.ToString())
+        public BaseComponent(string name, string nickname, string description, ComponentCategory category, GH_Exposure exposure, Bitmap icon)
+          : base(name, nickname, description, "Abalone", category.ToString())
         {
-            exposure                 = _exposure;
-            icon                     = _icon;
+            this.exposure            = exposure;
+            this.icon                = icon;
             this.IconDisplayMode = GH_IconDisplayMode.icon;
         }
 

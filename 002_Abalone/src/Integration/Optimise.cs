@@ -127,7 +127,7 @@ namespace Abalone.Integration
             pManager.AddIntegerParameter("Efficiency Mode", "(Efficiency Mode)", "Objective function, i.e. the value that is maximised.\nDefault value:\nEfficiency = (Gross Plate Area/ Net Plate Area)*(Perforated Plate Capacity / Unperforated Plate Capacity)\n", GH_ParamAccess.item,  0);
             pManager.AddIntegerParameter("k", "(k)", "k controls the dependency of EfficiencyA on the number or columns, and EfficiencyB on the number of rows.", GH_ParamAccess.item, 3);
 
-            // Only Efficiency Mode and k may be left empty. Their locals start at EfficiencyMode.a
+            // Only Efficiency Mode and k may be left empty. Their locals start at EfficiencyMode.Default
             // and 3.
             pManager[8].Optional = true;
             pManager[9].Optional = true;
@@ -436,9 +436,9 @@ namespace Abalone.Integration
             }
 
             // get efficiency mode
-            EfficiencyMode efficiency_mode = EfficiencyMode.a;
+            EfficiencyMode efficiency_mode = EfficiencyMode.Default;
             int efficiency_mode_int;
-            // If no value arrives, efficiency_mode stays EfficiencyMode.a and no error is raised.
+            // If no value arrives, efficiency_mode stays EfficiencyMode.Default and no error is raised.
             if (GH_Converter.TryGetItem<int>(DA, 8, out efficiency_mode_int)) 
             {
                 if (Enum.IsDefined(typeof(EfficiencyMode), efficiency_mode_int))
