@@ -657,14 +657,11 @@ namespace Abalone.Integration
                     else
                     {
                         // Keys are added as 0, 1, 2 … with no gaps, which the Count - 1 lookups
-                        // below rely on to find the latest entry.
+                        // of Undo Geometry and Materialize Geometry rely on to find the latest entry.
                         geo.history.Add(iter_count, stepResult);
                         iter_count++;
                     }
                 }
-                // The latest entry sits under key Count - 1 only because keys were added with no
-                // gaps starting from 0.
-                E_A_p = geo.history[geo.history.Count - 1].Efficiency;
 
                 // The output geometry takes its hole size, counts and centres from the entry with
                 // the highest key in optimizedResults, copied field by field onto geo.
