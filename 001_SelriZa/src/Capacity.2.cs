@@ -386,11 +386,10 @@ namespace SelriZa
             if (_geometry.n_c > 1) { h_x = centresX[1] - centresX[0]; }
             else { h_x = 0; }
 
-            // The bracket placement makes the y edge-offset test part of the negated condition. As
-            // written, the grow proceeds when s_x_o <= 0.5 (x - L - (n_c - 1) p_x) or s_y_o > 0.5
-            // (y - H - (n_r - 1) p_y).
-            if (!(_constraints.s_x_o > 0.5 * (_geometry.x - incLength - (_geometry.n_c - 1) * h_x))
-                || _constraints.s_y_o > 0.5 * (_geometry.y - incHeight - (_geometry.n_r - 1) * h_y))
+            // The grow proceeds only when the grown holes keep both edge offsets: s_x_o <= 0.5 (x - L
+            // - (n_c - 1) p_x) and s_y_o <= 0.5 (y - H - (n_r - 1) p_y).
+            if (!(_constraints.s_x_o > 0.5 * (_geometry.x - incLength - (_geometry.n_c - 1) * h_x)
+                || _constraints.s_y_o > 0.5 * (_geometry.y - incHeight - (_geometry.n_r - 1) * h_y)))
             {
                 BestCentre centre = new BestCentre(_geometry, _constraints, incLength, incHeight, _geometry.n_c, _geometry.n_r);
                 if (incHeight / _geometry.y < 0.60) { centresX = centre.locateXcentres_Type1(50); }
