@@ -448,7 +448,7 @@ namespace Abalone.Integration
                 else
                 {
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Error, $"The Efficiency Mode input ({efficiency_mode_int}) is not valid.\n" +
-                        $"Use integers between 0 and {(int)typeof(EfficiencyMode).GetEnumValues().Cast<EfficiencyMode>().Max() - 1}.");
+                        $"Use integers between 0 and {(int)typeof(EfficiencyMode).GetEnumValues().Cast<EfficiencyMode>().Max()}.");
                     return;
                 }
             }
