@@ -75,10 +75,9 @@ namespace Example
                 slider.SetSliderValue(number);
                 return;
             }
-            int item = source is GH_ValueList list ? list.ListItems.FindIndex(i => i.Name == value) : -1;
-            if (item >= 0)
+            if (source is GH_ValueList list && list.ListItems.FindIndex(i => i.Name == value) is int item && item >= 0)
             {
-                ((GH_ValueList)source).SelectItem(item);
+                list.SelectItem(item);
                 return;
             }
             input.RemoveAllSources();
