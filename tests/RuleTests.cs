@@ -92,6 +92,7 @@ namespace Abalone.Tests
             var tall = Centred(35, 70);
             var staggered = new BestCentre(tall, Limits, 35, 70, 2, 1).locateXcentres_Type2();
             Assert.True(staggered[0] - 17.5 >= 10 && staggered[1] + 17.5 <= 240 && staggered[1] - staggered[0] - 35 >= 10);
+            Assert.Equal(250, staggered[0] + staggered[1], 6);
             Assert.Equal("LPB_A", Capacity.localBucklingMode(tall, 35, 70, 2, 1, staggered, new[] { 50.0 }).ToString());
             Assert.Null(new BestCentre(tall, Limits, 130, 70, 2, 1).locateXcentres_Type2());
         }
@@ -127,6 +128,13 @@ namespace Abalone.Tests
         }
 
         [Fact]
+        public void ShrinkPlacesTheHolesByTheirShrunkHeight()
+        {
+            var geometry = new ShapeRuleSelector(Plate(32, 64, 2, 1, new[] { 90.0, 160.0 }, new[] { 50.0 }), Limits).RuleSelection(ShapeRuleName.S);
+            Assert.Equal(new[] { 83.6, 166.4 }, geometry.c_x.Select(c => Math.Round(c, 6)));
+        }
+
+        [Fact]
         public void GrowKeepsBothEdgeOffsetsAndAnUnknownRuleGivesNull()
         {
             var geometry = new ShapeRuleSelector(Centred(75, 75), Limits).RuleSelection(ShapeRuleName.G);
@@ -141,6 +149,17 @@ namespace Abalone.Tests
             Assert.Equal((ShapeRuleName.Default, 0, 1), (shrink.Rule, shrink.RulesTried.Count, shrink.NRows));
             var grow = new PerforationStep(Centred(80, 80), Limits, new List<ShapeRuleName> { ShapeRuleName.G }, CoolingSchedule.Linear, 0.4, 1, new Draw(0)).StepForwards(0, EfficiencyMode.Default, 3);
             Assert.Equal((ShapeRuleName.Default, 80.0), (grow.Rule, grow.HoleLength));
+            var wideMargin = new Constraints(1, 10, 10, 100, 30, 10, 50, 10);
+            grow = new PerforationStep(Centred(45, 45), wideMargin, new List<ShapeRuleName> { ShapeRuleName.G }, CoolingSchedule.Linear, 0.4, 1, new Draw(0)).StepForwards(0, EfficiencyMode.Default, 3);
+            Assert.Equal((ShapeRuleName.G, 49.5), (grow.Rule, Math.Round(grow.HoleHeight, 6)));
+
+            foreach (var (last, next) in new[] { (ShapeRuleName.G, ShapeRuleName.S), (ShapeRuleName.S, ShapeRuleName.G) })
+            {
+                var geometry = Centred(30, 30);
+                geometry.history.Add(0, new PerforationStep(geometry, Limits, new List<ShapeRuleName> { last }, CoolingSchedule.Linear, 0.4, 1, new Draw(0)).StepForwards(0, EfficiencyMode.Default, 3));
+                var step = new PerforationStep(geometry, Limits, new List<ShapeRuleName> { next }, CoolingSchedule.Linear, 0.4, 1, new Draw(0)).StepForwards(1, EfficiencyMode.Default, 3);
+                Assert.Equal((last, ShapeRuleName.Default), (geometry.history[0].Rule, step.Rule));
+            }
 
             var rows = Plate(15, 15, 1, 2, new[] { 125.0 }, new[] { 37.5, 62.5 });
             var centres = rows.c_y;

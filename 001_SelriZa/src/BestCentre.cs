@@ -216,6 +216,7 @@ namespace SelriZa
                         c_x = PerforationArrangement.CentresX(_length, c_xFirst, _noCols, sx);
                         c_yD = Enumerable.Repeat(_geometry.y / 2, _noCols).ToArray();
                         buckleMode = Capacity.localBucklingMode(_geometry, _length, _height, _noCols, _noRows, c_x, c_yD);
+                        c_y_start = sxO;
                         if (sx < sxMin)
                         {
                             sx = sxMin;
@@ -234,8 +235,8 @@ namespace SelriZa
 
                 if (c_x != null)
                 {
-                    // The final centres start from c_y_start, which is recomputed from sx, not
-                    // from sxO. With sx clamped to sxMin, this re-centres the block.
+                    // The final centres start from c_y_start, the edge distance of the last pass.
+                    // With sx clamped to sxMin, it is recomputed from sx, which re-centres the block.
                     double c_xFirst = c_y_start + _length / 2;
                     double[] c_xFIN = PerforationArrangement.CentresX(_length, c_xFirst, _noCols, sx);
                     c_x = c_xFIN.Select(c => Math.Round(c, 1)).ToArray();

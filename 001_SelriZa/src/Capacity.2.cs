@@ -184,6 +184,7 @@ namespace SelriZa
             int h_nc = -1;
             double[] h_cx = null;
             double[] h_cy = null;
+            ShapeRuleName h_rule = ShapeRuleName.Default;
             // Step 0 has no history yet, so the baseline is predicted from the starting geometry.
             if (step == 0)
             {
@@ -208,18 +209,19 @@ namespace SelriZa
                 h_nc = ort.NCols;
                 h_cx = ort.XCentres;
                 h_cy = ort.YCentres;
+                h_rule = ort.Rule;
             }
 
             // Shrink is dropped once the hole is at or below the minimum area or height, since
-            // another 10% cut would break the constraint. The removal lasts for this step object's
-            // rule list, not just this pass.
-            if (h_l * h_h <= _constraints.A_min || h_h <= _constraints.h_min)
+            // another 10% cut would break the constraint, and right after a grow. The removal lasts
+            // for this step object's rule list, not just this pass.
+            if (h_l * h_h <= _constraints.A_min || h_h <= _constraints.h_min || h_rule == ShapeRuleName.G)
             {
                 if (_rules.Contains(ShapeRuleName.S)) { _rules.Remove(ShapeRuleName.S); }
             }
             // Grow is dropped once the hole spans the plate less twice the edge offset in either
-            // direction. Both directions are checked against s_x_o.
-            if (h_l >= _geometry.x - 2 * _constraints.s_x_o || h_h >= _geometry.y - 2 * _constraints.s_x_o)
+            // direction (s_x_o along x, s_y_o along y), and right after a shrink.
+            if (h_l >= _geometry.x - 2 * _constraints.s_x_o || h_h >= _geometry.y - 2 * _constraints.s_y_o || h_rule == ShapeRuleName.S)
             {
                 if (_rules.Contains(ShapeRuleName.G)) { _rules.Remove(ShapeRuleName.G); }
             }
@@ -350,9 +352,10 @@ namespace SelriZa
             else 
             {
                 BestCentre centre = new BestCentre(_geometry, _constraints, length, height, _geometry.n_c, _geometry.n_r);
-                // When holes are short compared with the plate (h / y < 0.6), the iterative x
-                // placement with 50 as its argument is used. Taller holes use the other placement.
-                if (_geometry.h / _geometry.y < 0.60) { centresX = centre.locateXcentres_Type1(50); }
+                // When the shrunk holes are short compared with the plate (height / y < 0.6), the
+                // iterative x placement with 50 as its argument is used. Taller holes use the other
+                // placement.
+                if (height / _geometry.y < 0.60) { centresX = centre.locateXcentres_Type1(50); }
                 else { centresX = centre.locateXcentres_Type2(); }
                 centresY = centre.locateYcentres();
             }
