@@ -163,10 +163,10 @@ namespace Abalone.Tests
 
             var rows = Plate(15, 15, 1, 2, new[] { 125.0 }, new[] { 37.5, 62.5 });
             var centres = rows.c_y;
-            var (_, efficiency) = Geometry.PredictedValues(rows, EfficiencyMode.Default, 3);
+            var (capacity, efficiency) = Geometry.PredictedValues(rows, EfficiencyMode.Default, 3);
             var rules = new List<ShapeRuleName> { ShapeRuleName.R };
             var rejected = new PerforationStep(rows, Limits, rules, CoolingSchedule.Linear, 0.4, 0, new Draw(0.5)).StepForwards(0, EfficiencyMode.Default, 3);
-            Assert.Equal((ShapeRuleName.R, efficiency, 2), (rejected.Rule, rejected.Efficiency, rejected.NRows));
+            Assert.Equal((ShapeRuleName.R, capacity, efficiency, 2), (rejected.Rule, rejected.PredictedCapacity, rejected.Efficiency, rejected.NRows));
             Assert.Equal(ShapeRuleName.R, Assert.Single(rejected.RulesTried));
             Assert.Same(centres, rows.c_y);
             Assert.Equal(ShapeRuleName.R, Assert.Single(rules));

@@ -228,6 +228,7 @@ namespace SelriZa
             bool done = false;
             List<ShapeRuleName> triedRules = new List<ShapeRuleName>();
             ShapeRuleName rule = ShapeRuleName.Default;
+            double P_new = P_h;
             double Q_new = Q_h;
             // Rules are drawn at random without replacement. Each rejected or no-op rule is
             // removed, so the loop ends after at most one try per rule.
@@ -254,7 +255,7 @@ namespace SelriZa
                     _rules.Remove(rule);
                     continue;
                 }
-                (P_h, Q_new) = Geometry.PredictedValues(_geometry, efficiency_mode, k);
+                (P_new, Q_new) = Geometry.PredictedValues(_geometry, efficiency_mode, k);
                 // A strictly better efficiency is always accepted. Equal or worse values go to the
                 // annealing test, which may still accept them.
                 if (Q_new > Q_h)
@@ -280,15 +281,14 @@ namespace SelriZa
                     }
                 }
             }
-            // When no rule is accepted, the efficiency reported is the previous one. P_h may still
-            // hold the last rejected candidate's capacity, because it is overwritten on every
-            // evaluation.
-            if (!done) { Q_new = Q_h; }
+            // When no rule is accepted, the capacity and efficiency reported are the previous ones,
+            // matching the restored geometry.
+            if (!done) { P_new = P_h; Q_new = Q_h; }
             OptimizationResult result = new OptimizationResult
             {
                 Rule = rule,
                 RulesTried = triedRules,
-                PredictedCapacity = P_h,
+                PredictedCapacity = P_new,
                 Efficiency = Q_new,
                 HoleLength = _geometry.l,
                 HoleHeight = _geometry.h,

@@ -210,9 +210,9 @@ namespace SelriZa
                         // Load the embedded Onnx model
                         // Create an inference session
                         byte[] onnxBytes = Properties.Resources._20251030_SVM_Type_Classifier;
-                        // A new inference session is built on every call that reaches this branch.
-                        // The session is not disposed here.
-                        var session = new InferenceSession(onnxBytes);
+                        // A new inference session is built on every call that reaches this branch,
+                        // and disposed when the branch ends.
+                        using var session = new InferenceSession(onnxBytes);
                         // Get input/output names
                         string inputName = session.InputMetadata.Keys.First();
                         string outputName = session.OutputMetadata.Keys.First();
