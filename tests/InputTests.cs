@@ -24,7 +24,7 @@ namespace Abalone.Tests
         [InlineData(2, 8, 5, "The Efficiency Mode input (5) is not valid.\nUse integers between 0 and 2.")]
         [InlineData(2, 9, "9", "The k input is not valid (string parse failed or value < 1 or value > 5).")]
         [InlineData(3, 1, 99, "The iter input is not valid (double parse is larger than the completed iterations.")]
-        [InlineData(4, 1, -1, "The # Steps input is not valid (double <= 0).")]
+        [InlineData(4, 1, -1, "The # Steps input is not valid (double < 0).")]
         [InlineData(5, 1, "many", "The U count input is not valid (string parse failed or <= 0).")]
         public void ABadInputStopsTheComponentWithItsMessage(int component, int input, object value, string message)
         {

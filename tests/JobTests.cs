@@ -83,6 +83,9 @@ namespace Abalone.Tests
             Assert.Equal(Enumerable.Range(0, history.Count), history.Keys);
             Assert.All(history.Values, step => Assert.Contains(step.Rule, new[] { ShapeRuleName.R, ShapeRuleName.C, ShapeRuleName.S, ShapeRuleName.G }));
             Assert.NotEqual((1, 1, 15.0), (history[0].NRows, history[0].NCols, history[0].HoleLength));
+            var (output, last) = (Definition.Output<Geometry>(definition.Optimise), history[history.Count - 1]);
+            Assert.Equal((last.HoleLength, last.HoleHeight, last.NRows, last.NCols), (output.l, output.h, output.n_r, output.n_c));
+            Assert.Equal(last.XCentres, output.c_x);
         }
 
         [Fact]
@@ -115,6 +118,17 @@ namespace Abalone.Tests
             var undone = Definition.Output<Geometry>(definition.Undo);
             Assert.Equal(history.Count - 1, undone.history.Count);
             Assert.Equal(history[history.Count - 1].NCols, undone.n_c);
+
+            Definition.Type(definition.Undo, 1, 2);
+            definition.Document.NewSolution();
+            undone = Definition.Output<Geometry>(definition.Undo);
+            var restored = history[history.Count - 2];
+            Assert.Equal((restored.HoleLength, restored.HoleHeight, restored.NCols), (undone.l, undone.h, undone.n_c));
+            Assert.Equal(restored.XCentres, undone.c_x);
+
+            Definition.Type(definition.Undo, 1, 0);
+            definition.Document.NewSolution();
+            Assert.Equal(history.Count, Definition.Output<Geometry>(definition.Undo).history.Count);
 
             Definition.Type(definition.Undo, 1, 99);
             definition.Document.NewSolution();

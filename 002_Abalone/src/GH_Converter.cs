@@ -15,9 +15,8 @@ namespace Abalone
         /// </summary>
         public static bool TryGetItem<T>(this IGH_DataAccess DA, int paramID, out T item)
         {
-            // Returns false when the input has no data or the value cannot be cast to T. If the
-            // cast itself throws, the exception is swallowed and true is returned with item left
-            // at default.
+            // Returns false when the input has no data, the value cannot be cast to T or the cast
+            // itself throws; item is then left at default.
             object x = null;
             item = default;
             if (!DA.GetData(paramID, ref x))
@@ -31,7 +30,7 @@ namespace Abalone
             }
             catch
             {
-                // ignored
+                return false;
             }
 
             return true;
@@ -61,8 +60,8 @@ namespace Abalone
             try
             {
                 // Every branch is copied to paths {0}, {1}, {2} and so on in order, so the input's
-                // original path names are dropped. One uncastable item makes the whole call return
-                // false, leaving the items already added in the tree.
+                // original path names are dropped. One uncastable item, or a cast that throws, makes
+                // the whole call return false, leaving the items already added in the tree.
                 var path = new GH_Path(0);
                 // Turn data from a Grasshopper tree to a DataTree<T>
                 for (int i = 0; i < currentPlanarsTree.Branches.Count; i++)
@@ -79,7 +78,7 @@ namespace Abalone
             }
             catch
             {
-                // ignored
+                return false;
             }
 
             return true;

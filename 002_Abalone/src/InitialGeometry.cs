@@ -445,7 +445,7 @@ namespace Abalone
             }
             else if (DA.TryGetItem(10, out double _double_columns))
             {
-                if (_double_columns > 0)
+                if (Math.Round(_double_columns) > 0)
                     columns = (int)Math.Round(_double_columns);
                 else
                 {
@@ -459,7 +459,7 @@ namespace Abalone
                 // parse and round to 3.
                 if (int.TryParse(_str_columns, out int _int_columns) && _int_columns > 0)
                     columns = _int_columns;
-                else if (double.TryParse(_str_columns, out double _double_columns_from_str) && _double_columns_from_str > 0)
+                else if (double.TryParse(_str_columns, out double _double_columns_from_str) && Math.Round(_double_columns_from_str) > 0)
                     columns = (int)Math.Round(_double_columns_from_str);
                 else
                 {
@@ -486,7 +486,7 @@ namespace Abalone
             }
             else if (DA.TryGetItem(11, out double _double_rows))
             {
-                if (_double_rows > 0)
+                if (Math.Round(_double_rows) > 0)
                     rows = (int)Math.Round(_double_rows);
                 else
                 {
@@ -498,7 +498,7 @@ namespace Abalone
             {
                 if (int.TryParse(_str_rows, out int _int_rows) && _int_rows > 0)
                     rows = _int_rows;
-                else if (double.TryParse(_str_rows, out double _double_rows_from_str) && _double_rows_from_str > 0)
+                else if (double.TryParse(_str_rows, out double _double_rows_from_str) && Math.Round(_double_rows_from_str) > 0)
                     rows = (int)Math.Round(_double_rows_from_str);
                 else
                 {

@@ -659,6 +659,9 @@ namespace Abalone.Integration
                         // Keys are added as 0, 1, 2 … with no gaps, which the Count - 1 lookups
                         // of Undo Geometry and Materialize Geometry rely on to find the latest entry.
                         geo.history.Add(iter_count, stepResult);
+                        // optimizedResults holds the initial layout under 0 and each accepted step
+                        // after it, so its highest key is the latest layout.
+                        optimizedResults.Add(iter_count + 1, stepResult);
                         iter_count++;
                     }
                 }

@@ -87,13 +87,13 @@ namespace Abalone.Integration
             // A double is tried first; a fractional value is truncated, so 2.7 undoes 2 steps and
             // 0.5 becomes 0, which passes the geometry through.
             if (GH_Converter.TryGetItem(DA, 1, out double n1))
-                if (n1 > 0)
+                if (n1 >= 0)
                 {
                     n = (int)n1;
                 }
                 else
                 {
-                    AddRuntimeMessage(GH_RuntimeMessageLevel.Error, $"The # Steps input is not valid (double <= 0).");
+                    AddRuntimeMessage(GH_RuntimeMessageLevel.Error, $"The # Steps input is not valid (double < 0).");
                     return;
                 }
             else if (GH_Converter.TryGetItem(DA, 1, out int n2))
@@ -147,7 +147,7 @@ namespace Abalone.Integration
                 {
                     new_history.Add(i, geometry.history[i]);
                 }
-                var a = new Geometry(x, y, t, E, v, r, l, h, n_cols, n_rows, x_centres.ToList(), y_centres.ToList());
+                var a = new Geometry(x, y, t, E, v, r, result.HoleLength, result.HoleHeight, n_cols, n_rows, x_centres.ToList(), y_centres.ToList());
                 a.history = new_history;
                 DA.SetData(0, a); // output
             }
