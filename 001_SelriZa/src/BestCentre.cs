@@ -173,7 +173,7 @@ namespace SelriZa
             if (_noCols > 1)
             {
                 double sx = double.NaN;
-                double c_y_start = double.NaN;
+                double c_x_start = double.NaN;
                 double[] search_space = _linspace(sxO / _geometry.y, _geometry.x / _geometry.y, 50);
                 double[] sx_variable = new double[search_space.Length];
 
@@ -204,7 +204,7 @@ namespace SelriZa
                     double[] c_yD = Enumerable.Repeat(_geometry.y / 2, _noCols).ToArray();
                     ModeBuckle buckleMode = Capacity.localBucklingMode(_geometry, _length, _height, _noCols, _noRows, c_x, c_yD);
                     sx = (_geometry.x - _noCols * _length - 2 * sxO) / (_noCols - 1);
-                    c_y_start = (_geometry.x - _noCols * _length - (_noCols - 1) * sx) / 2;
+                    c_x_start = (_geometry.x - _noCols * _length - (_noCols - 1) * sx) / 2;
 
                     while (buckleMode == ModeBuckle.LPB_B)
                     {
@@ -216,12 +216,12 @@ namespace SelriZa
                         c_x = PerforationArrangement.CentresX(_length, c_xFirst, _noCols, sx);
                         c_yD = Enumerable.Repeat(_geometry.y / 2, _noCols).ToArray();
                         buckleMode = Capacity.localBucklingMode(_geometry, _length, _height, _noCols, _noRows, c_x, c_yD);
-                        c_y_start = sxO;
+                        c_x_start = sxO;
                         if (sx < sxMin)
                         {
                             sx = sxMin;
-                            c_y_start = (_geometry.x - _noCols * _length - (_noCols - 1) * sx) / 2;
-                            if (c_y_start < _constraints.s_x_o)
+                            c_x_start = (_geometry.x - _noCols * _length - (_noCols - 1) * sx) / 2;
+                            if (c_x_start < _constraints.s_x_o)
                             {
                                 c_x = null;
                             }
@@ -235,9 +235,9 @@ namespace SelriZa
 
                 if (c_x != null)
                 {
-                    // The final centres start from c_y_start, the edge distance of the last pass.
+                    // The final centres start from c_x_start, the edge distance of the last pass.
                     // With sx clamped to sxMin, it is recomputed from sx, which re-centres the block.
-                    double c_xFirst = c_y_start + _length / 2;
+                    double c_xFirst = c_x_start + _length / 2;
                     double[] c_xFIN = PerforationArrangement.CentresX(_length, c_xFirst, _noCols, sx);
                     c_x = c_xFIN.Select(c => Math.Round(c, 1)).ToArray();
                 }
@@ -322,7 +322,7 @@ namespace SelriZa
 
         /// <summary>
         /// h/b and the three cubic coefficients, the same polynomials used in Capacity.lpbACapacity
-        /// and _tp.
+        /// and _turningPoint.
         /// </summary>
         internal static (double a, double Coef25, double Coef50, double Coef75) aspectCoefficients(double h, double b)
         {

@@ -19,17 +19,17 @@ namespace SelriZa
             double cap;
             if (n_r > 1)
             {
-                cap = _capacity_1(G, l, h, n_c, n_r, c_y);
+                cap = _multiRowCapacity(G, l, h, n_c, n_r, c_y);
             }
             else if (n_r == 1 && (mode == ModeBuckle.WPB || mode == ModeBuckle.INT || mode == ModeBuckle.USB))
             {
-                cap = _capacity_2(G, l, h, c_x, c_y);
+                cap = _singleRowCapacity(G, l, h, c_x, c_y);
             }
             else if (mode == ModeBuckle.LPB_B)
             {
-                double capLPBa = _lpbBCapacity(G, l, c_x);
+                double capLPBb = _lpbBCapacity(G, l, c_x);
                 double capLattice = _latticeCapacity(G, l, h, c_x, c_y, n_c);
-                cap = Math.Min(capLPBa, capLattice);
+                cap = Math.Min(capLPBb, capLattice);
             }
             else
             {
@@ -43,12 +43,12 @@ namespace SelriZa
 
         internal static double unperforatedCapacity(Geometry G)
         {
-            double c_yieldByStrength = G.D;
+            double flexuralRigidity = G.D;
             int m = G.m; //there are formulae that take into account that dependency, but it alters the capacity's shape and conservatism! My challenge!!!
             // Euler-type factor for m half-waves. Example: a square plate with m = 1 gives (1 +
             // 1)^2 = 4.
             double eulerFactor = Math.Pow((G.y * m / G.x + G.x / (m * G.y)), 2);
-            double capElasticByApproximation = c_yieldByStrength * Math.Pow(Math.PI, 2) / Math.Pow(G.y, 2) * eulerFactor;
+            double capElasticByApproximation = flexuralRigidity * Math.Pow(Math.PI, 2) / Math.Pow(G.y, 2) * eulerFactor;
             return capElasticByApproximation;
         }
 
@@ -63,12 +63,8 @@ namespace SelriZa
 
             double ecc_x = PerforationArrangement.eccX(G.x, c_x);
             double ecc_y = PerforationArrangement.eccY(G.y, c_y);
-            (double[], double[]) x = PerforationArrangement.xCoords(l, c_x);
-            double[] x_perfStarts = x.Item1;
-            double[] x_perfEnds = x.Item2;
-            (double[], double[]) x1 = PerforationArrangement.yCoords(h, c_y);
-            double[] Y_Starts = x1.Item1;
-            double[] Y_Ends = x1.Item2;
+            (double[] x_perfStarts, double[] x_perfEnds) = PerforationArrangement.xCoords(l, c_x);
+            (double[] Y_Starts, double[] Y_Ends) = PerforationArrangement.yCoords(h, c_y);
 
 
             ModeBuckle mode = ModeBuckle.Default;
@@ -236,9 +232,8 @@ namespace SelriZa
                         {
                             var outputTensor = results.First(r => r.Name == outputName).AsTensor<long>();
                             long[] output_data = outputTensor.ToArray();
-                            long Type_IDX = output_data[0];
                             //Create label vector, as SVM returns IDXs on labels
-                            int idx_label = (int)Type_IDX;
+                            int idx_label = (int)output_data[0];
                             // The model output is a zero-based index into labels_Name. An index
                             // outside 0-3 throws.
                             int outputValue = labels_Name[idx_label];
@@ -270,7 +265,7 @@ namespace SelriZa
         {
             double capByStrength = unperforatedCapacity(G);
             double height_ratio = h / G.y;
-            Tuple<double, double> XandYcaps = _tp(height_ratio);
+            Tuple<double, double> XandYcaps = _turningPoint(height_ratio);
 
             double sx_0L, sx_0R, minbeta;
 
@@ -322,13 +317,11 @@ namespace SelriZa
             return cap_LPBa;
         }
 
-        private static double _capacity_1(Geometry G, double l, double h, int n_c, int n_r, double[] c_y)
+        private static double _multiRowCapacity(Geometry G, double l, double h, int n_c, int n_r, double[] c_y)
         {
             int n_h = n_r * n_c;
             double Aratio = n_h * l * h / (G.x * G.y);
-            (double[], double[]) x = PerforationArrangement.yCoords(h, c_y);
-            double[] Y_Starts = x.Item1;
-            double[] Y_Ends = x.Item2;
+            (double[] Y_Starts, double[] Y_Ends) = PerforationArrangement.yCoords(h, c_y);
             double space_0y = Math.Min(G.y - Y_Ends[Y_Ends.Length - 1], Y_Starts[0]);
             double capByStrength = unperforatedCapacity(G);
             double lambdaGtL = Aratio * (Math.Pow(space_0y / G.y, -0.407) + Math.Pow(h / G.y, -0.274) + Math.Pow(l / G.x, 0.452));
@@ -336,7 +329,7 @@ namespace SelriZa
             return capPredByGandL;
         }
 
-        private static double _capacity_2(Geometry G, double l, double h, double[] c_x, double[] c_y)
+        private static double _singleRowCapacity(Geometry G, double l, double h, double[] c_x, double[] c_y)
         {
             double eccX = Math.Abs(PerforationArrangement.eccX(G.x, c_x));
             double eccY = Math.Abs(PerforationArrangement.eccY(G.y, c_y));
@@ -413,12 +406,8 @@ namespace SelriZa
 
         private static double _latticeCapacity(Geometry G, double l, double h, double[] c_x, double[] c_y, int n_c)
         {
-            (double[], double[]) xcoordsLSs = PerforationArrangement.xCoords(l, c_x);
-            (double[], double[]) ycoordsLSs = PerforationArrangement.yCoords(h, c_y);
-            double[] x_perfStarts = xcoordsLSs.Item1;
-            double[] x_perfEnds = xcoordsLSs.Item2;
-            double[] y_perfStarts = ycoordsLSs.Item1;
-            double[] y_perfEnds = ycoordsLSs.Item2;
+            (double[] x_perfStarts, double[] x_perfEnds) = PerforationArrangement.xCoords(l, c_x);
+            (double[] y_perfStarts, double[] y_perfEnds) = PerforationArrangement.yCoords(h, c_y);
 
 
             double space_0y = Math.Min(G.y - y_perfEnds[y_perfEnds.Length - 1], y_perfStarts[0]);
@@ -441,14 +430,12 @@ namespace SelriZa
         private static double _lpbBCapacity(Geometry G, double l, double[] c_x)
         {
             double capByStrength = unperforatedCapacity(G);
-            (double[], double[]) xcoordsLSs = PerforationArrangement.xCoords(l, c_x);
-            double[] x_perfStarts = xcoordsLSs.Item1;
-            double[] x_perfEnds = xcoordsLSs.Item2;
+            (double[] x_perfStarts, double[] x_perfEnds) = PerforationArrangement.xCoords(l, c_x);
             double sLR = x_perfStarts[1] - x_perfEnds[0];
 
-            double lambda = capByStrength * _kRatio(sLR, G.y);
+            double cap_LPBb = capByStrength * _kRatio(sLR, G.y);
 
-            return lambda;
+            return cap_LPBb;
         }
 
         private static double _kRatio(double sx, double b)
@@ -459,7 +446,7 @@ namespace SelriZa
             return kRatio;
         }
 
-        private static Tuple<double, double> _tp(double hr)
+        private static Tuple<double, double> _turningPoint(double hr)
         {
             // Solve for the roots of the formula
             double Coef25 = 66.667 * Math.Pow(hr, 3) - 145 * Math.Pow(hr, 2) + 106.83 * hr - 26.3;

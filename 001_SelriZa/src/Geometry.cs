@@ -41,21 +41,21 @@ namespace SelriZa
             n_c = geometry_to_copy.n_c;
             n_r = geometry_to_copy.n_r;
             c_x = new double[geometry_to_copy.c_x.Length];
-            foreach (var y in geometry_to_copy.c_x.Select((value, index) => new { value, index }))
+            foreach (var centre in geometry_to_copy.c_x.Select((value, index) => new { value, index }))
             {
-                c_x[y.index] = y.value;
+                c_x[centre.index] = centre.value;
             }
             c_y = new double[geometry_to_copy.c_y.Length];
-            foreach (var y in geometry_to_copy.c_y.Select((value, index) => new { value, index }))
+            foreach (var centre in geometry_to_copy.c_y.Select((value, index) => new { value, index }))
             {
-                c_y[y.index] = y.value;
+                c_y[centre.index] = centre.value;
             }
             history = new Dictionary<int, OptimizationResult>();
             // The history entries are copied, but each OptimizationResult is shared with the
             // source geometry.
-            foreach (KeyValuePair<int,OptimizationResult> x in geometry_to_copy.history)
+            foreach (KeyValuePair<int,OptimizationResult> entry in geometry_to_copy.history)
             {
-                history.Add(x.Key, x.Value);
+                history.Add(entry.Key, entry.Value);
             }
         }
         public double x { get; set; }
@@ -380,19 +380,19 @@ namespace SelriZa
             // applies the scheme.
             double[] centresX = _geometry.c_x.Select(c => c).ToArray();
             double[] centresY = _geometry.c_y.Select(c => c).ToArray();
-            double h_x;
-            double h_y;
+            double p_x;
+            double p_y;
             // Pitch is the distance between centres of the first two holes. With a single row or
             // column it is 0, so the edge-offset check uses only the hole size.
-            if (_geometry.n_r > 1) { h_y = centresY[1] - centresY[0]; }
-            else { h_y = 0; }
-            if (_geometry.n_c > 1) { h_x = centresX[1] - centresX[0]; }
-            else { h_x = 0; }
+            if (_geometry.n_r > 1) { p_y = centresY[1] - centresY[0]; }
+            else { p_y = 0; }
+            if (_geometry.n_c > 1) { p_x = centresX[1] - centresX[0]; }
+            else { p_x = 0; }
 
             // The grow proceeds only when the grown holes keep both edge offsets: s_x_o <= 0.5 (x - L
             // - (n_c - 1) p_x) and s_y_o <= 0.5 (y - H - (n_r - 1) p_y).
-            if (!(_constraints.s_x_o > 0.5 * (_geometry.x - incLength - (_geometry.n_c - 1) * h_x)
-                || _constraints.s_y_o > 0.5 * (_geometry.y - incHeight - (_geometry.n_r - 1) * h_y)))
+            if (!(_constraints.s_x_o > 0.5 * (_geometry.x - incLength - (_geometry.n_c - 1) * p_x)
+                || _constraints.s_y_o > 0.5 * (_geometry.y - incHeight - (_geometry.n_r - 1) * p_y)))
             {
                 BestCentre centre = new BestCentre(_geometry, _constraints, incLength, incHeight, _geometry.n_c, _geometry.n_r);
                 if (incHeight / _geometry.y < 0.60) { centresX = centre.locateXcentres_Type1(50); }
@@ -609,12 +609,12 @@ namespace SelriZa
                     }
                     // The centres are rebuilt as edge midpoints, and the returned size comes from
                     // the first hole's edges. This assumes all holes share one size.
-                    double[] x3 = x1.Zip(x2, (a1, a2) => (a1 + a2) / 2).ToArray();
-                    double[] y3 = y1.Zip(y2, (b1, b2) => (b1 + b2) / 2).ToArray();
+                    double[] newCentresX = x1.Zip(x2, (a1, a2) => (a1 + a2) / 2).ToArray();
+                    double[] newCentresY = y1.Zip(y2, (b1, b2) => (b1 + b2) / 2).ToArray();
 
                     double xL = x2[0] - x1[0];
                     double yL = y2[0] - y1[0];
-                    return (x3, y3, xL, yL);
+                    return (newCentresX, newCentresY, xL, yL);
                 }
                 else return (_Xcentres, _Ycentres, _length, _height);
             }
