@@ -250,7 +250,7 @@ namespace Abalone
         private DataTree<Point3d> PointDataTree(List<double[]> c_x, List<double[]> c_y, List<int> n_r, List<int> n_c)
         {
             DataTree<Point3d> tree1 = new DataTree<Point3d>();
-            int Nitems = Math.Min(n_r.Count, n_r.Count);
+            int Nitems = Math.Min(n_r.Count, n_c.Count);
             for (int i = 0; i < Nitems; i++)
             {
                 GH_Path path = new GH_Path(i);

@@ -134,8 +134,8 @@ namespace Abalone
             }
             else if (GH_Converter.TryGetItem<string>(DA, 1, out string _minHoleHeightString))
             {
-                if (Double.TryParse(_minHoleHeightString, out double _minHoleHeighthParsed) && _minHoleHeighthParsed > 0)
-                    minHoleHeight = _minHoleHeighthParsed;
+                if (Double.TryParse(_minHoleHeightString, out double _minHoleHeightParsed) && _minHoleHeightParsed > 0)
+                    minHoleHeight = _minHoleHeightParsed;
                 else
                 {
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Error, $"The Min Hole Height input is not valid (string parse failed or <= 0).");

@@ -430,8 +430,8 @@ namespace Abalone
             }
 
             // Counts accept int first, then a double rounded to the nearest whole number, then a
-            // string tried as int before double. A double such as 0.4 passes the > 0 test yet
-            // rounds to 0 columns, which later makes the centring negative-count.
+            // string tried as int before double. A double such as 0.4 rounds to 0 columns and is
+            // refused.
             int columns = -1;
             if (DA.TryGetItem(10, out int _columns))
             {
@@ -519,17 +519,17 @@ namespace Abalone
             double startX          = geometricStartX + holeLength / 2;
             // Hole centres along X start at startX, one per column, with holeLength and spacingX
             // passed in to set the step between them.
-            var pitchesX = PerforationArrangement.CentresX(holeLength, startX, columns, spacingX).ToList();
+            var centresX = PerforationArrangement.CentresX(holeLength, startX, columns, spacingX).ToList();
 
             // Same centring in Y. With the defaults (width 100, one 15 mm row, no gap) this gives
             // 42.5 and a centre at 50, mid-width.
             double geometricStartY = plateWidth / 2 - (rows - 1) * spacingY / 2 - rows * holeHeight / 2;
             double startY          = geometricStartY + holeHeight / 2;
-            var pitchesY = PerforationArrangement.CentresY(holeHeight, startY, rows, spacingY).ToList();
+            var centresY = PerforationArrangement.CentresY(holeHeight, startY, rows, spacingY).ToList();
 
             // Bundles the checked inputs and both centre lists into the single object that later
             // components receive; order of arguments must match the Geometry constructor.
-            var geometry = new Geometry(plateLength, plateWidth, thickness, E, poissonRatio, holeAspectRatio, holeLength, holeHeight, columns, rows, pitchesX, pitchesY);
+            var geometry = new Geometry(plateLength, plateWidth, thickness, E, poissonRatio, holeAspectRatio, holeLength, holeHeight, columns, rows, centresX, centresY);
 
             DA.SetData(0, geometry);
         }

@@ -147,9 +147,9 @@ namespace Abalone.Integration
                 {
                     new_history.Add(i, geometry.history[i]);
                 }
-                var a = new Geometry(x, y, t, E, v, r, result.HoleLength, result.HoleHeight, n_cols, n_rows, x_centres.ToList(), y_centres.ToList());
-                a.history = new_history;
-                DA.SetData(0, a); // output
+                var undone = new Geometry(x, y, t, E, v, r, result.HoleLength, result.HoleHeight, n_cols, n_rows, x_centres.ToList(), y_centres.ToList());
+                undone.history = new_history;
+                DA.SetData(0, undone); // output
             }
             else
             {
@@ -159,8 +159,8 @@ namespace Abalone.Integration
                 int n_rows = 0;
                 double[] x_centres = new double[] { };
                 double[] y_centres = new double[] { };
-                var a = new Geometry(x, y, t, E, v, r, l, h, n_cols, n_rows, x_centres.ToList(), y_centres.ToList());
-                DA.SetData(0, a); // output
+                var undone = new Geometry(x, y, t, E, v, r, l, h, n_cols, n_rows, x_centres.ToList(), y_centres.ToList());
+                DA.SetData(0, undone); // output
             }
         }
 
