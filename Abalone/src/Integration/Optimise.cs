@@ -55,9 +55,9 @@ namespace Abalone.Integration
                 // reordering the enum members changes what each item selects.
                 foreach (var e  in Enum.GetNames(typeof(CoolingSchedule)))
                 {
-                    if (e.ToString() != "Default")
+                    if (e != "Default")
                     {
-                        valuelist.ListItems.Add(new GH_ValueListItem(e.ToString(), i.ToString()));
+                        valuelist.ListItems.Add(new GH_ValueListItem(e, i.ToString()));
                         i++;
                     }
                 }
@@ -80,7 +80,7 @@ namespace Abalone.Integration
                 // declaration order. It is cast straight back to EfficiencyMode in SolveInstance.
                 foreach (var e in Enum.GetNames(typeof(EfficiencyMode)))
                 {
-                    valuelist.ListItems.Add(new GH_ValueListItem(e.ToString(), i.ToString()));
+                    valuelist.ListItems.Add(new GH_ValueListItem(e, i.ToString()));
                     i++;
                 }
                 valuelist.CreateAttributes();
