@@ -31,8 +31,8 @@ namespace Abalone
         {
             base.BeforeSolveInstance();
             // The plugin's version string is shown under the component each solve.
-            var version = new AbaloneInfo();
-            this.Message = version.Version;
+            var info = new AbaloneInfo();
+            this.Message = info.Version;
         }
 
         public override void CreateAttributes()

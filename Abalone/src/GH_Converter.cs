@@ -54,8 +54,8 @@ namespace Abalone
         public static bool TryGetTree<T>(this IGH_DataAccess DA, int paramID, out DataTree<T> tree)
         {
             tree = new DataTree<T>();
-            GH_Structure<IGH_Goo> currentPlanarsTree;
-            if (!DA.GetDataTree(paramID, out currentPlanarsTree))
+            GH_Structure<IGH_Goo> gooTree;
+            if (!DA.GetDataTree(paramID, out gooTree))
                 return false;
             try
             {
@@ -64,11 +64,11 @@ namespace Abalone
                 // the whole call return false, leaving the items already added in the tree.
                 var path = new GH_Path(0);
                 // Turn data from a Grasshopper tree to a DataTree<T>
-                for (int i = 0; i < currentPlanarsTree.Branches.Count; i++)
+                for (int i = 0; i < gooTree.Branches.Count; i++)
                 {
-                    for (int j = 0; j < currentPlanarsTree.Branches[i].Count; j++)
+                    for (int j = 0; j < gooTree.Branches[i].Count; j++)
                     {
-                        if (!GH_Convert.ToGoo(currentPlanarsTree.get_DataList(i)[j]).CastTo<T>(out T val))
+                        if (!GH_Convert.ToGoo(gooTree.get_DataList(i)[j]).CastTo<T>(out T val))
                             return false;
                         tree.Add(val, path);
                     }
